@@ -53,8 +53,7 @@ namespace Subassembly
             }
             else
             {
-                // template file does not exist, nothing can be done
-                return;
+                // template file does not exist, so the existing proxy Dll is loaded as it is
             }
 
            // generate proxy Dll
@@ -133,8 +132,8 @@ namespace Subassembly
 
         public void Draw()
         {
-            // If the constructor returned early or loading failed, _DrawMethod is null and this
-            // call throws NullReferenceException, not a reflection error.
+            // If loading failed, _DrawMethod is null and this call throws NullReferenceException,
+            // not a reflection error.
             _DrawMethod.Invoke( _subassemblyProxy, null );
         }
 

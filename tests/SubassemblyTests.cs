@@ -76,7 +76,7 @@ namespace Subassembly.Tests
         }
 
         [Fact]
-        public void AMissingTemplateLeavesNothingToCall()
+        public void AMissingTemplateIsNeededOnlyWhenThereIsNoLibrary()
         {
             var run = Run("Draw");
             Assert.NotEqual(0, run.ExitCode);
@@ -86,9 +86,7 @@ namespace Subassembly.Tests
             Assert.Equal(0, Run("Draw").ExitCode);
             File.Delete(TemplateFile);
 
-            run = Run("Draw");
-            Assert.NotEqual(0, run.ExitCode);
-            Assert.Contains("NullReferenceException", run.Error);
+            Assert.Equal("Draw" + Filled + "\n", Run("Draw").Output);
         }
 
         [Fact]
