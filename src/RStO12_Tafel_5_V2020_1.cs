@@ -125,7 +125,7 @@ namespace Subassembly
                 if ( compilerResults.Errors.HasErrors)
                 {
                     // Only errors abort; warnings alone still produce the library.
-                    throw new ApplicationException( "Failed to compile assembly from source!" + compilerResults.Errors.ToString() );
+                    throw new ApplicationException( "Failed to compile assembly from source!" + Environment.NewLine + String.Join( Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>( compilerResults.Errors )));
                 }
             }
         }
