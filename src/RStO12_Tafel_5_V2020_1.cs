@@ -13,8 +13,8 @@ namespace Subassembly
         private static MethodInfo _GetOutputParametersMethod;
 
         /// <summary>
-        /// Runs once per process; any exception from file access or compilation escapes here and
-        /// surfaces as TypeInitializationException on first use of the class.
+        /// Runs once per process; any exception from file access, compilation or loading escapes
+        /// here and surfaces as TypeInitializationException on first use of the class.
         /// </summary>
         static RStO12_Tafel_5_V2020_1()
         {
@@ -86,7 +86,7 @@ namespace Subassembly
         }
 
         /// <summary>
-        /// Swallows every load and lookup failure, so callers see only null members afterwards.
+        /// Rethrows every load and lookup failure with the failure itself as its inner exception.
         /// </summary>
         private static void InitializeMethods(String dllFile)
         {
@@ -94,7 +94,7 @@ namespace Subassembly
             {
                 Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
                 // Passing true makes GetType throw if the name is missing; the catch below then
-                // leaves every cached method and the instance null.
+                // reports it.
                 Type proxyType = proxyAssembly.GetType( "Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_5_V2020_1" , true );
                 _DrawMethod = proxyType.GetMethod("Draw");
                 _GetLogicalNamesMethod = proxyType.GetMethod("GetLogicalNames");
@@ -105,8 +105,9 @@ namespace Subassembly
                 // leaves _subassemblyProxy null.
                 _subassemblyProxy = Activator.CreateInstance( proxyType );
             }
-            catch ( Exception )
+            catch ( Exception ex )
             {
+                throw new ApplicationException( "Failed to load proxy assembly!", ex );
            }
         }
 
@@ -132,8 +133,8 @@ namespace Subassembly
 
         public void Draw()
         {
-            // If loading failed, _DrawMethod is null and this call throws NullReferenceException,
-            // not a reflection error.
+            // If the proxy type has no Draw member, _DrawMethod is null and this call throws
+            // NullReferenceException, not a reflection error.
             _DrawMethod.Invoke( _subassemblyProxy, null );
         }
 
